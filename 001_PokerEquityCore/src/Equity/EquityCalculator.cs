@@ -281,8 +281,9 @@ public static partial class EquityCalculator
                 bool collisionFree = true;
                 for (int p = 0; p < selectors.Length; p++)
                 {
-                    // When a selection fails the whole sample is dropped uncounted, so playable
-                    // can end up below the share.
+                    // When a hand clashes with the board or an earlier hand the whole sample is
+                    // dropped uncounted, so each deal keeps the chance exact enumeration gives it
+                    // and playable can end up below the share.
                     if (!selectors[p].TrySelect(used, random, out Combo combo))
                     {
                         collisionFree = false;
@@ -319,6 +320,31 @@ public static partial class EquityCalculator
         }
 
         return runouts;
+    }
+
+    /// <summary>
+    /// Copies the known board into the first slots and fills the rest at random from the cards not
+    /// in <paramref name="used"/>, no card twice.
+    /// </summary>
+    private static void DealBoard(IReadOnlyList<Card> knownBoard, Card[] board, int unknownBoardCards, ulong used, Random random)
+    {
+        for (int i = 0; i < knownBoard.Count; i++)
+        {
+            board[i] = knownBoard[i];
+        }
+
+        for (int slot = knownBoard.Count; slot < knownBoard.Count + unknownBoardCards; slot++)
+        {
+            Card card;
+            do
+            {
+                card = Card.FromId(random.Next(Card.Count));
+            }
+            while ((used & card.Mask) != 0);
+
+            used |= card.Mask;
+            board[slot] = card;
+        }
     }
 
     /// <summary>Scores a complete runout and adds the weighted result to each player's tally.</summary>

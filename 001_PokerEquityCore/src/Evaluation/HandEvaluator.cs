@@ -44,6 +44,118 @@ public static class HandEvaluator
         return score;
     }
 
+    /// <summary>
+    /// Scores the best five-card hand among five to seven cards; a higher score is a better hand.
+    /// </summary>
+    public static int Evaluate(ReadOnlySpan<Card> cards)
+    {
+        if (cards.Length is < MinCards or > MaxCards)
+        {
+            throw new ArgumentException($"A hand must hold {MinCards} to {MaxCards} cards.", nameof(cards));
+        }
+
+        Span<int> rankCounts = stackalloc int[15];
+        Span<uint> suitMasks = stackalloc uint[4];
+        uint rankMask = 0;
+        foreach (Card card in cards)
+        {
+            int rank = (int)card.Rank;
+            rankCounts[rank]++;
+            suitMasks[(int)card.Suit] |= 1u << rank;
+            rankMask |= 1u << rank;
+        }
+
+        // Seven cards hold at most one suit five times, so the first such suit is the flush.
+        uint flushMask = 0;
+        foreach (uint suitMask in suitMasks)
+        {
+            if (BitOperations.PopCount(suitMask) >= 5)
+            {
+                flushMask = suitMask;
+            }
+        }
+
+        Span<int> ranks = stackalloc int[5];
+        int straightFlush = flushMask != 0 ? StraightHigh(flushMask) : 0;
+        if (straightFlush != 0)
+        {
+            return Score(HandCategory.StraightFlush, straightFlush);
+        }
+
+        // The highest rank held four, three and two or more times, scanning down from the ace; a
+        // second set of trips lands in pair, where it counts as the pair of a full house.
+        int quads = 0, trips = 0, pair = 0, secondPair = 0;
+        for (int rank = 14; rank >= 2; rank--)
+        {
+            int count = rankCounts[rank];
+            if (count == 4 && quads == 0)
+            {
+                quads = rank;
+            }
+            else if (count == 3 && trips == 0)
+            {
+                trips = rank;
+            }
+            else if (count >= 2 && pair == 0)
+            {
+                pair = rank;
+            }
+            else if (count >= 2 && secondPair == 0)
+            {
+                secondPair = rank;
+            }
+        }
+
+        if (quads != 0)
+        {
+            ranks[0] = quads;
+            CollectKickers(rankCounts, ranks.Slice(1, 1), quads);
+            return Score(HandCategory.FourOfAKind, ranks[..2]);
+        }
+
+        if (trips != 0 && pair != 0)
+        {
+            return Score(HandCategory.FullHouse, trips, pair);
+        }
+
+        if (flushMask != 0)
+        {
+            TakeTopRanks(flushMask, ranks);
+            return Score(HandCategory.Flush, ranks);
+        }
+
+        int straight = StraightHigh(rankMask);
+        if (straight != 0)
+        {
+            return Score(HandCategory.Straight, straight);
+        }
+
+        if (trips != 0)
+        {
+            ranks[0] = trips;
+            CollectKickers(rankCounts, ranks.Slice(1, 2), trips);
+            return Score(HandCategory.ThreeOfAKind, ranks[..3]);
+        }
+
+        if (secondPair != 0)
+        {
+            ranks[0] = pair;
+            ranks[1] = secondPair;
+            CollectKickers(rankCounts, ranks.Slice(2, 1), pair, secondPair);
+            return Score(HandCategory.TwoPair, ranks[..3]);
+        }
+
+        if (pair != 0)
+        {
+            ranks[0] = pair;
+            CollectKickers(rankCounts, ranks.Slice(1, 3), pair);
+            return Score(HandCategory.Pair, ranks[..4]);
+        }
+
+        TakeTopRanks(rankMask, ranks);
+        return Score(HandCategory.HighCard, ranks);
+    }
+
     private static void CollectKickers(Span<int> rankCounts, Span<int> destination, params ReadOnlySpan<int> excluded)
     {
         int count = 0;
