@@ -55,13 +55,12 @@ public readonly record struct HandPattern
     public static HandPattern Create(Rank first, Rank second, bool suited)
     {
         var (high, low) = first >= second ? (first, second) : (second, first);
-        // Pairs are always flagged suited, so Create and Pair differ in IsSuited for pairs; record
-        // equality sees them as different values.
-        return new HandPattern(high, low, suited || high == low);
+        // Pairs are never flagged suited, so Create and Pair give the same value for a pair.
+        return new HandPattern(high, low, suited && high != low);
     }
 
     /// <summary>
-    /// Unlike Create, this leaves IsSuited false.
+    /// Like Create, this leaves IsSuited false.
     /// </summary>
     public static HandPattern Pair(Rank rank) => new(rank, rank, false);
 

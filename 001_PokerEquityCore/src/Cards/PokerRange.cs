@@ -148,17 +148,21 @@ public sealed class PokerRange
 
         var tokens = new List<string>(_combos.Length);
         var emittedPatterns = new HashSet<HandPattern>();
+        var weights = _combos.ToDictionary(static entry => entry.Combo, static entry => entry.Weight);
         foreach (var entry in _combos)
         {
             var pattern = entry.Combo.ToPattern();
-            // Non-pair patterns are written once by pattern name, using the weight of their first
-            // combo in id order; pairs are written per combo.
-            if (!pattern.IsPair && !emittedPatterns.Add(pattern))
+            // A non-pair pattern is written once by name when every one of its combos is in the
+            // range at the same weight; pairs and partial patterns are written per combo, so the
+            // text parses back to the same combos.
+            var whole = !pattern.IsPair
+                && pattern.Combos().All(combo => weights.GetValueOrDefault(combo) == entry.Weight);
+            if (whole && !emittedPatterns.Add(pattern))
             {
                 continue;
             }
 
-            var text = pattern.IsPair ? entry.Combo.ToString() : pattern.ToString();
+            var text = whole ? pattern.ToString() : entry.Combo.ToString();
             // Weights within 1e-9 of 1 are left off the text.
             if (Math.Abs(entry.Weight - 1.0) > 0.000000001)
             {
