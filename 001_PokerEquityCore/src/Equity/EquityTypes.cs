@@ -208,72 +208,13 @@ internal sealed class RangeSelector
     }
 
     /// <summary>
-    /// Draws a combo that shares no card with the used-cards mask. Rejection keeps the
-    /// weights exact; after forty misses the survivors are re-weighted and drawn directly.
+    /// Draws one combo by weight; false when it shares a card with the used-cards mask, in which
+    /// case the caller drops the whole deal rather than drawing this hand again.
     /// </summary>
     internal bool TrySelect(ulong usedMask, Random random, out Combo combo)
     {
-        // Rejection sampling draws from the full weighted range and discards hands that clash with
-        // used cards, which leaves the relative weights of the surviving combos unchanged.
-        for (int attempt = 0; attempt < MaxRejectionAttempts; attempt++)
-        {
-            Combo candidate = _combos[PickIndex(random)].Combo;
-            if ((candidate.Mask & usedMask) == 0)
-            {
-                combo = candidate;
-                return true;
-            }
-        }
-
-        // Reached only after forty clashes in a row, which happens when most of the range is
-        // blocked; a full pass then keeps the result from depending on luck.
-        return TrySelectByScan(usedMask, random, out combo);
-    }
-
-    private const int MaxRejectionAttempts = 40;
-
-    private bool TrySelectByScan(ulong usedMask, Random random, out Combo combo)
-    {
-        // Total weight of the combos still available; zero means every combo shares a card with
-        // the mask.
-        double remaining = 0;
-        foreach (WeightedCombo entry in _combos)
-        {
-            if ((entry.Combo.Mask & usedMask) == 0)
-            {
-                remaining += entry.Weight;
-            }
-        }
-
-        if (remaining <= 0)
-        {
-            combo = default;
-            return false;
-        }
-
-        // Target in [0, remaining); the first survivor whose running total reaches it is picked,
-        // so each survivor is chosen in proportion to its weight.
-        double target = random.NextDouble() * remaining;
-        double accumulated = 0;
-        foreach (WeightedCombo entry in _combos)
-        {
-            if ((entry.Combo.Mask & usedMask) != 0)
-            {
-                continue;
-            }
-
-            accumulated += entry.Weight;
-            if (accumulated >= target)
-            {
-                combo = entry.Combo;
-                return true;
-            }
-        }
-
-        // Reached only if rounding leaves the running total short of the target, which the
-        // remaining check above does not rule out.
-        combo = default;
-        return false;
+        combo = _combos[PickIndex(random)].Combo;
+        return (combo.Mask & usedMask) == 0;
     }
 
     private int PickIndex(Random random)
