@@ -10,6 +10,16 @@ public sealed partial class WeightToBrushConverter : IValueConverter
     private static readonly Color Empty = Color.Parse("#FF1A222C");
     private static readonly Color Full = Color.Parse("#FF2FB573");
 
+    /// <summary>
+    /// A weight of 0 to 1 gives the blend from Empty to Full; other values count as 0.
+    /// </summary>
+    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        var weight = Math.Clamp(value is double d ? d : 0d, 0d, 1d);
+        return new SolidColorBrush(Color.FromRgb(
+            Blend(Empty.R, Full.R, weight), Blend(Empty.G, Full.G, weight), Blend(Empty.B, Full.B, weight)));
+    }
+
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
         => throw new NotSupportedException();
 
@@ -18,6 +28,22 @@ public sealed partial class WeightToBrushConverter : IValueConverter
     /// </summary>
     private static byte Blend(byte from, byte to, double factor)
         => (byte)Math.Round(from + (to - from) * factor);
+}
+
+/// <summary>
+/// Text brush for a cell filled by <see cref="WeightToBrushConverter"/>: light text on the dark
+/// empty fill, dark text once the green fill is strong enough.
+/// </summary>
+public sealed class WeightToTextBrushConverter : IValueConverter
+{
+    private static readonly IBrush Light = new SolidColorBrush(Color.Parse("#FFE6EDF3"));
+    private static readonly IBrush Dark = new SolidColorBrush(Color.Parse("#FF07130C"));
+
+    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        => value is double weight && weight >= 0.6 ? Dark : Light;
+
+    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        => throw new NotSupportedException();
 }
 
 /// <summary>
