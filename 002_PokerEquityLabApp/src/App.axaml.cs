@@ -15,7 +15,7 @@ public partial class App : Application
         // created.
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            desktop.MainWindow = new MainWindow { DataContext = new MainViewModel() };
+            desktop.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
         }
         base.OnFrameworkInitializationCompleted();
     }

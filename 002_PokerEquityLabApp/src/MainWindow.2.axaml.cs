@@ -6,6 +6,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -48,13 +49,8 @@ public partial class MainWindow : Window
         Title = "PokerEquity Lab";
         this[!BackgroundProperty] = new DynamicResourceExtension("AppBackground");
 
-        Resources["WeightToBrush"] = CreateWeightToBrushConverter();
-        Resources["WeightToTextBrush"] = CreateWeightToTextBrushConverter();
-        Resources["SuitBrush"] = CreateSuitBrushConverter();
-        Resources["EquityBrush"] = CreateEquityBrushConverter();
-        Resources["CardFaceTemplate"] = CreateCardFaceTemplate();
-        Resources["CardSlotTemplate"] = CreateCardSlotTemplate();
-        Resources["PaletteCardTemplate"] = CreatePaletteCardTemplate();
+        // Registered before the tree is built, which looks these keys up.
+        AddCardResources();
 
         AddStyles();
 
@@ -119,7 +115,7 @@ public partial class MainWindow : Window
                 new Setter(TemplatedControl.BackgroundProperty, Brushes.Transparent),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 new Setter(TemplatedControl.TemplateProperty,
-                    new FuncControlTemplate<Button>((_, scope) => CreateSlotButtonContent(scope))),
+                    new FuncControlTemplate<Button>((_, scope) => BuildRingItem(scope))),
             },
         });
 
@@ -154,7 +150,7 @@ public partial class MainWindow : Window
                 new Setter(TemplatedControl.BackgroundProperty, Brushes.Transparent),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 new Setter(TemplatedControl.TemplateProperty,
-                    new FuncControlTemplate<Button>((_, scope) => CreatePickButtonContent(scope))),
+                    new FuncControlTemplate<Button>((_, _) => BuildPlainItem())),
             },
         });
 
@@ -327,7 +323,7 @@ public partial class MainWindow : Window
                     [Grid.ColumnProperty] = 1,
                     [!ItemsControl.ItemsSourceProperty] = new Binding("BoardSlots"),
                     ItemTemplate = this.FindResource("CardSlotTemplate") as IDataTemplate,
-                    ItemsPanel = new FuncTemplate<Panel?>(() => CreateBoardPanel()),
+                    ItemsPanel = new FuncTemplate<Panel?>(BuildRowPanel),
                 },
                 new StackPanel
                 {
@@ -455,6 +451,106 @@ public partial class MainWindow : Window
         },
     };
 
+    /// <summary>
+    /// Player row: the two hole-card slots, the name with a leader mark, the range and the hand,
+    /// then the equity coloured by strength with its bar and the win, tie and lose details.
+    /// </summary>
+    private Grid CreatePlayerItem() => new Grid
+    {
+        ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+        Margin = new Thickness(8, 6),
+        Children =
+        {
+            new StackPanel
+            {
+                Orientation = Orientation.Horizontal,
+                Spacing = 4,
+                Children =
+                {
+                    new ContentControl
+                    {
+                        [!ContentControl.ContentProperty] = new Binding("FirstCard"),
+                        ContentTemplate = this.FindResource("CardSlotTemplate") as IDataTemplate,
+                    },
+                    new ContentControl
+                    {
+                        [!ContentControl.ContentProperty] = new Binding("SecondCard"),
+                        ContentTemplate = this.FindResource("CardSlotTemplate") as IDataTemplate,
+                    },
+                },
+            },
+            new StackPanel
+            {
+                [Grid.ColumnProperty] = 1,
+                Margin = new Thickness(10, 0),
+                Spacing = 2,
+                VerticalAlignment = VerticalAlignment.Center,
+                Children =
+                {
+                    new StackPanel
+                    {
+                        Orientation = Orientation.Horizontal,
+                        Spacing = 6,
+                        Children =
+                        {
+                            new TextBlock
+                            {
+                                Classes = { "value" },
+                                [!TextBlock.TextProperty] = new Binding("Name"),
+                                FontWeight = FontWeight.SemiBold,
+                            },
+                            new TextBlock
+                            {
+                                Text = "★ leader",
+                                [!Visual.IsVisibleProperty] = new Binding("IsLeader"),
+                                [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Accent"),
+                                VerticalAlignment = VerticalAlignment.Center,
+                            },
+                        },
+                    },
+                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("RangeSummary") },
+                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("HandText") },
+                },
+            },
+            new StackPanel
+            {
+                [Grid.ColumnProperty] = 2,
+                Width = 150,
+                Spacing = 3,
+                VerticalAlignment = VerticalAlignment.Center,
+                Children =
+                {
+                    new TextBlock
+                    {
+                        Classes = { "value" },
+                        [!TextBlock.TextProperty] = new Binding("EquityText"),
+                        [!TextBlock.ForegroundProperty] = new Binding("Equity")
+                        {
+                            Converter = this.FindResource("EquityBrush") as IValueConverter,
+                        },
+                        FontWeight = FontWeight.Bold,
+                        HorizontalAlignment = HorizontalAlignment.Right,
+                    },
+                    new ProgressBar
+                    {
+                        Maximum = 100,
+                        MinWidth = 0,
+                        Height = 4,
+                        [!RangeBase.ValueProperty] = new Binding("EquityPercent"),
+                        [!TemplatedControl.ForegroundProperty] = new DynamicResourceExtension("Accent"),
+                        [!TemplatedControl.BackgroundProperty] = new DynamicResourceExtension("PanelAlt"),
+                    },
+                    new TextBlock
+                    {
+                        Classes = { "muted" },
+                        [!TextBlock.TextProperty] = new Binding("DetailsText"),
+                        HorizontalAlignment = HorizontalAlignment.Right,
+                    },
+                },
+            },
+        },
+    };
+
     private Border CreateCardsPanel() => new Border
     {
         [Grid.RowProperty] = 1,
@@ -497,8 +593,8 @@ public partial class MainWindow : Window
                 new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Deck.Cards"),
-                    ItemsPanel = new FuncTemplate<Panel?>(() => CreateCardPalettePanel()),
-                    ItemTemplate = new FuncDataTemplate<CardChoiceViewModel>((_, _) => CreateCardChoiceItem()),
+                    ItemsPanel = MatrixGridPanel,
+                    ItemTemplate = PaletteCardButtonTemplate,
                 },
             },
         },
@@ -515,8 +611,8 @@ public partial class MainWindow : Window
             HorizontalAlignment = HorizontalAlignment.Left,
             Background = Brushes.Transparent,
             [!ItemsControl.ItemsSourceProperty] = new Binding("RangeMatrix.Cells"),
-            ItemsPanel = new FuncTemplate<Panel?>(() => CreateMatrixPanel()),
-            ItemTemplate = new FuncDataTemplate<RangeCellViewModel>((_, _) => CreateRangeCellItem()),
+            ItemsPanel = MatrixGridPanel,
+            ItemTemplate = MatrixCellTemplate,
         };
         // The matrix host is created in code, so it has to be registered by hand to be found by
         // name.
@@ -614,8 +710,8 @@ public partial class MainWindow : Window
                             new ItemsControl
                             {
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("PaintWeights"),
-                                ItemsPanel = new FuncTemplate<Panel?>(() => CreateWeightPanel()),
-                                ItemTemplate = new FuncDataTemplate<RangeWeightViewModel>((_, _) => CreateWeightItem()),
+                                ItemsPanel = ChipRowPanel,
+                                ItemTemplate = ChipButtonTemplate,
                             },
                             new TextBlock
                             {
@@ -644,8 +740,8 @@ public partial class MainWindow : Window
                                     new ItemsControl
                                     {
                                         [!ItemsControl.ItemsSourceProperty] = new Binding("Presets"),
-                                        ItemsPanel = new FuncTemplate<Panel?>(() => CreatePresetPanel()),
-                                        ItemTemplate = new FuncDataTemplate<RangePresetViewModel>((_, _) => CreatePresetItem()),
+                                        ItemsPanel = PresetWrapPanel,
+                                        ItemTemplate = PresetButtonTemplate,
                                     },
                                 },
                             },
@@ -753,99 +849,5 @@ public partial class MainWindow : Window
         }
 
         KeyboardHelper.Hide();
-    }
-
-    // ---- Manual drag-to-paint for the range matrix ------------------------------
-
-    /// <summary>
-    /// Starts a paint drag over the range matrix. The matrix host handles presses for
-    /// all of its cells, so the pressed cell is read off the event's source; the drag is
-    /// then captured to this window so moves keep painting even past the grid edge.
-    /// </summary>
-    private void OnMatrixPointerPressed(object? sender, PointerPressedEventArgs e)
-    {
-        if (DataContext is not MainWindowViewModel vm)
-        {
-            return;
-        }
-
-        var point = e.GetCurrentPoint(this);
-        if (!point.Properties.IsLeftButtonPressed)
-        {
-            return;
-        }
-
-        // The source is whatever visual sits under the pointer inside a cell. Each cell's visuals
-        // inherit the cell view model as DataContext, so any child resolves to its cell. A press
-        // on the gaps between cells has no cell DataContext and is ignored.
-        var cell = (e.Source as Avalonia.StyledElement)?.DataContext as RangeCellViewModel;
-        if (cell is null)
-        {
-            return;
-        }
-
-        // The press is marked handled only once a cell is found, so presses outside the cells
-        // still reach other handlers.
-        e.Handled = true;
-        e.Pointer.Capture(this);
-        // The drag starts from the pressed cell's current weight, and every cell painted during
-        // this drag is judged against that one starting value, not against its own weight.
-        vm.BeginPaint(cell.Weight);
-        // The pressed cell is painted at once, so a click without any movement still changes that
-        // hand.
-        vm.PaintCell(cell.Hand);
-    }
-
-    /// <summary>
-    /// Extends the drag: each frame paints the cell the pointer now sits over, which
-    /// lets one long drag cover as many hands as the user glides across.
-    /// </summary>
-    private void OnMatrixPointerMoved(object? sender, PointerEventArgs e)
-    {
-        // Without an active paint, pointer movement over the matrix does nothing, so hovering
-        // never alters a range.
-        if (DataContext is not MainWindowViewModel vm || !vm.IsPainting)
-        {
-            return;
-        }
-
-        e.Handled = true;
-        // Moves over the gaps, or over anything that is not a cell, keep the drag alive but paint
-        // nothing.
-        if (PressedCellHand(e) is { } hand)
-        {
-            vm.PaintCell(hand);
-        }
-    }
-
-    /// <summary>The hand the event's source element is bound to, if it is a matrix cell.</summary>
-    private static string? PressedCellHand(RoutedEventArgs e)
-        => (e.Source as Avalonia.StyledElement)?.DataContext is RangeCellViewModel cell
-            ? cell.Hand
-            : null;
-
-    /// <summary>Ends a paint drag when the mouse button is released over the window.</summary>
-    private void OnMatrixPointerReleased(object? sender, PointerReleasedEventArgs e)
-    {
-        // Only releasing the left button ends the drag, which matches the press handler starting a
-        // drag only on the left button. Releasing another button mid-drag leaves painting active.
-        if (e.InitialPressMouseButton == MouseButton.Left)
-        {
-            ReleaseDrag();
-        }
-    }
-
-    /// <summary>Ends a paint drag when the pointer capture is lost for any other reason.</summary>
-    private void OnMatrixPointerCaptureLost(object? sender, PointerCaptureLostEventArgs e)
-        => ReleaseDrag();
-
-    private void ReleaseDrag()
-    {
-        // Both the release and the capture-lost handlers can run for the same drag, so the
-        // IsPainting check keeps EndPaint to a single call per drag.
-        if (DataContext is MainWindowViewModel vm && vm.IsPainting)
-        {
-            vm.EndPaint();
-        }
     }
 }

@@ -14,19 +14,11 @@ namespace PokerEquityLab.App;
 
 public partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        // Registered before InitializeComponent so these keys already exist when the loaded markup
-        // resolves them.
-        AddCardResources();
-        InitializeComponent();
-    }
-
     private void AddCardResources()
     {
         var suitBrush = new SuitToBrushConverter();
-        Resources["WeightBrush"] = new WeightToBrushConverter();
-        Resources["WeightTextBrush"] = new WeightToTextBrushConverter();
+        Resources["WeightToBrush"] = new WeightToBrushConverter();
+        Resources["WeightToTextBrush"] = new WeightToTextBrushConverter();
         Resources["SuitBrush"] = suitBrush;
         Resources["EquityBrush"] = new EquityToBrushConverter();
 
@@ -36,7 +28,7 @@ public partial class MainWindow : Window
         // Slot buttons reuse the card face template for their content, so both render the same
         // face.
         Resources["CardSlotTemplate"] = new FuncDataTemplate<CardSlotViewModel>((_, _) => BuildCardSlot(cardFace));
-        Resources["CardChoiceTemplate"] = new FuncDataTemplate<CardChoiceViewModel>((_, _) => BuildCardChoiceView());
+        Resources["PaletteCardTemplate"] = new FuncDataTemplate<CardChoiceViewModel>((_, _) => BuildCard());
     }
 
     private static Control BuildCardFace(IValueConverter suitBrush)

@@ -11,11 +11,6 @@ public partial class MainWindow : Window
     private bool _isPainting;
     private double _paintValue;
 
-    public MainWindow()
-    {
-        InitializeComponent();
-    }
-
     protected override void OnOpened(EventArgs e)
     {
         base.OnOpened(e);
