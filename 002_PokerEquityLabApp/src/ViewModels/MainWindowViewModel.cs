@@ -332,20 +332,22 @@ public sealed class MainWindowViewModel : ObservableObject
 
     private void SelectSlot(CardSlotViewModel slot)
     {
-        foreach (var candidate in _allSlots)
-        {
-            candidate.IsSelected = ReferenceEquals(candidate, slot);
-        }
-
-        SelectedSlot = slot;
         // Selecting a player's hole card also selects that player; board slots leave the player
-        // selection unchanged.
+        // selection unchanged. The player is selected first, so the slot that a new player picks
+        // for itself gives way to this one.
         var owner = Players.FirstOrDefault(player =>
             ReferenceEquals(player.FirstCard, slot) || ReferenceEquals(player.SecondCard, slot));
         if (owner is not null)
         {
             SelectPlayer(owner);
         }
+
+        foreach (var candidate in _allSlots)
+        {
+            candidate.IsSelected = ReferenceEquals(candidate, slot);
+        }
+
+        SelectedSlot = slot;
         ClearSlotCommand.RaiseCanExecuteChanged();
     }
 
