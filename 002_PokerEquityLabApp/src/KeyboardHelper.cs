@@ -1,6 +1,6 @@
-using Avalonia;
+using System.Runtime.CompilerServices;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Input;
 
 namespace PokerEquityLab.App;
 
@@ -9,21 +9,22 @@ namespace PokerEquityLab.App;
 /// </summary>
 public static class KeyboardHelper
 {
+    /// <summary>The text box that last took keyboard focus.</summary>
+    private static TextBox? _textBox;
+
+    /// <summary>
+    /// Registered when the assembly loads, so a text box focused before the first Hide is known.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void TrackTextBoxes() =>
+        InputElement.GotFocusEvent.AddClassHandler<TextBox>((textBox, _) => _textBox = textBox);
+
     public static void Hide()
     {
-        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
+        // Focusing nothing takes focus off the text box without choosing another control.
+        if (_textBox is { IsFocused: true } textBox)
         {
-            return;
-        }
-
-        foreach (var window in desktop.Windows)
-        {
-            // Focusing the window itself moves focus off the text box without choosing another
-            // control.
-            if (window.FocusManager?.GetFocusedElement() is TextBox)
-            {
-                window.Focus();
-            }
+            TopLevel.GetTopLevel(textBox)?.FocusManager?.Focus(null);
         }
     }
 }
