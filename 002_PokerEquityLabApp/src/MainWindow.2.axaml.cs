@@ -251,7 +251,7 @@ public partial class MainWindow : Window
                                 new ComboBox
                                 {
                                     [!ItemsControl.ItemsSourceProperty] = new Binding("Modes"),
-                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedMode"),
+                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("Mode"),
                                     MinWidth = 126,
                                 },
                             },
@@ -264,8 +264,8 @@ public partial class MainWindow : Window
                                 new TextBlock { Classes = { "muted" }, Text = "Runouts" },
                                 new ComboBox
                                 {
-                                    [!ItemsControl.ItemsSourceProperty] = new Binding("RunoutOptions"),
-                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedRunouts"),
+                                    [!ItemsControl.ItemsSourceProperty] = new Binding("IterationChoices"),
+                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("Iterations"),
                                     MinWidth = 106,
                                 },
                             },
@@ -335,12 +335,12 @@ public partial class MainWindow : Window
                         new TextBlock
                         {
                             Classes = { "muted" },
-                            [!TextBlock.TextProperty] = new Binding("BoardText"),
+                            [!TextBlock.TextProperty] = new Binding("BoardSummary"),
                         },
                         new TextBlock
                         {
                             Classes = { "muted" },
-                            [!TextBlock.TextProperty] = new Binding("BoardHint"),
+                            [!TextBlock.TextProperty] = new Binding("ModeHint"),
                             TextWrapping = TextWrapping.Wrap,
                         },
                     },
@@ -402,7 +402,7 @@ public partial class MainWindow : Window
                                 new TextBlock
                                 {
                                     Classes = { "muted" },
-                                    [!TextBlock.TextProperty] = new Binding("SelectionHint"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedSlotText"),
                                     TextTrimming = TextTrimming.CharacterEllipsis,
                                 },
                             },
@@ -431,7 +431,7 @@ public partial class MainWindow : Window
                                 {
                                     Classes = { "ghost" },
                                     Content = "Clear",
-                                    [!Button.CommandProperty] = new Binding("ClearAllRangesCommand"),
+                                    [!Button.CommandProperty] = new Binding("ClearRangesCommand"),
                                     [ToolTip.TipProperty] = "Clear the range of every player",
                                 },
                             },
@@ -515,7 +515,7 @@ public partial class MainWindow : Window
             new StackPanel
             {
                 [Grid.ColumnProperty] = 2,
-                Width = 150,
+                Width = 230,
                 Spacing = 3,
                 VerticalAlignment = VerticalAlignment.Center,
                 Children =
@@ -576,7 +576,7 @@ public partial class MainWindow : Window
                                 new TextBlock
                                 {
                                     Classes = { "muted" },
-                                    [!TextBlock.TextProperty] = new Binding("SelectionHint"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedSlotText"),
                                 },
                             },
                         },
@@ -592,7 +592,7 @@ public partial class MainWindow : Window
                 },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = new Binding("Deck.Cards"),
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("CardPicker.Cards"),
                     ItemsPanel = MatrixGridPanel,
                     ItemTemplate = PaletteCardButtonTemplate,
                 },
@@ -610,7 +610,7 @@ public partial class MainWindow : Window
             Height = 546,
             HorizontalAlignment = HorizontalAlignment.Left,
             Background = Brushes.Transparent,
-            [!ItemsControl.ItemsSourceProperty] = new Binding("RangeMatrix.Cells"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("SelectedRangeEditor.Cells"),
             ItemsPanel = MatrixGridPanel,
             ItemTemplate = MatrixCellTemplate,
         };
@@ -648,7 +648,7 @@ public partial class MainWindow : Window
                                     new TextBlock
                                     {
                                         Classes = { "value" },
-                                        [!TextBlock.TextProperty] = new Binding("RangeTitle"),
+                                        [!TextBlock.TextProperty] = new Binding("SelectedPlayerName"),
                                         FontWeight = FontWeight.SemiBold,
                                     },
                                 },
@@ -663,7 +663,7 @@ public partial class MainWindow : Window
                                     new TextBlock
                                     {
                                         Classes = { "muted" },
-                                        [!TextBlock.TextProperty] = new Binding("SelectedPlayer.ComboSummary"),
+                                        [!TextBlock.TextProperty] = new Binding("SelectedPlayer.RangeSummary"),
                                         HorizontalAlignment = HorizontalAlignment.Right,
                                     },
                                     new StackPanel
@@ -677,14 +677,14 @@ public partial class MainWindow : Window
                                             {
                                                 Classes = { "ghost" },
                                                 Content = "Random",
-                                                [!Button.CommandProperty] = new Binding("RandomRangeCommand"),
+                                                [!Button.CommandProperty] = new Binding("RandomizeCommand"),
                                                 [ToolTip.TipProperty] = "All hands at full weight (100%) for the selected player",
                                             },
                                             new Button
                                             {
                                                 Classes = { "ghost" },
                                                 Content = "Clear range",
-                                                [!Button.CommandProperty] = new Binding("ClearRangeCommand"),
+                                                [!Button.CommandProperty] = new Binding("ClearSelectedRangeCommand"),
                                             },
                                         },
                                     },
@@ -709,7 +709,7 @@ public partial class MainWindow : Window
                             },
                             new ItemsControl
                             {
-                                [!ItemsControl.ItemsSourceProperty] = new Binding("PaintWeights"),
+                                [!ItemsControl.ItemsSourceProperty] = new Binding("WeightOptions"),
                                 ItemsPanel = ChipRowPanel,
                                 ItemTemplate = ChipButtonTemplate,
                             },
@@ -796,7 +796,7 @@ public partial class MainWindow : Window
                 new TextBlock
                 {
                     Classes = { "muted" },
-                    [!TextBlock.TextProperty] = new Binding("StatusText"),
+                    [!TextBlock.TextProperty] = new Binding("StatusMessage"),
                     VerticalAlignment = VerticalAlignment.Center,
                     TextTrimming = TextTrimming.CharacterEllipsis,
                 },
@@ -811,19 +811,19 @@ public partial class MainWindow : Window
                         new TextBlock
                         {
                             Classes = { "muted" },
-                            [!TextBlock.TextProperty] = new Binding("ElapsedText"),
+                            [!TextBlock.TextProperty] = new Binding("SummaryText"),
                         },
                         new TextBlock
                         {
                             Classes = { "muted" },
-                            [!TextBlock.TextProperty] = new Binding("SampleText"),
+                            [!TextBlock.TextProperty] = new Binding("RankingText"),
                         },
                         new ProgressBar
                         {
                             Width = 90,
                             Height = 4,
-                            [!ProgressBar.IsIndeterminateProperty] = new Binding("IsBusy"),
-                            [!Visual.IsVisibleProperty] = new Binding("IsBusy"),
+                            [!ProgressBar.IsIndeterminateProperty] = new Binding("IsCalculating"),
+                            [!Visual.IsVisibleProperty] = new Binding("IsCalculating"),
                             [!TemplatedControl.ForegroundProperty] = new DynamicResourceExtension("Accent"),
                             [!TemplatedControl.BackgroundProperty] = new DynamicResourceExtension("PanelAlt"),
                             VerticalAlignment = VerticalAlignment.Center,

@@ -54,7 +54,7 @@ public partial class MainWindow : Window
 
         var placeholder = new TextBlock();
         placeholder.Classes.Add("muted");
-        placeholder.Bind(TextBlock.TextProperty, new Binding("Placeholder"));
+        placeholder.Bind(TextBlock.TextProperty, new Binding("Label"));
         placeholder.HorizontalAlignment = HorizontalAlignment.Center;
         placeholder.VerticalAlignment = VerticalAlignment.Center;
         emptySlot.Children.Add(placeholder);
@@ -68,12 +68,12 @@ public partial class MainWindow : Window
         var suitPip = new TextBlock();
         suitPip.Classes.Add("pip");
         suitPip.FontSize = 28;
-        suitPip.Bind(TextBlock.TextProperty, new Binding("SuitSymbol"));
+        suitPip.Bind(TextBlock.TextProperty, new Binding("SuitGlyph"));
 
         var topRank = new TextBlock();
         topRank.Classes.Add("pip");
         topRank.FontSize = 12;
-        topRank.Bind(TextBlock.TextProperty, new Binding("Rank"));
+        topRank.Bind(TextBlock.TextProperty, new Binding("RankText"));
         topRank.Margin = new Thickness(4, 1, 0, 0);
         topRank.HorizontalAlignment = HorizontalAlignment.Left;
         topRank.VerticalAlignment = VerticalAlignment.Top;
@@ -81,7 +81,7 @@ public partial class MainWindow : Window
         var bottomRank = new TextBlock();
         bottomRank.Classes.Add("pip");
         bottomRank.FontSize = 12;
-        bottomRank.Bind(TextBlock.TextProperty, new Binding("Rank"));
+        bottomRank.Bind(TextBlock.TextProperty, new Binding("RankText"));
         bottomRank.Margin = new Thickness(0, 0, 4, 1);
         bottomRank.HorizontalAlignment = HorizontalAlignment.Right;
         bottomRank.VerticalAlignment = VerticalAlignment.Bottom;
@@ -104,7 +104,7 @@ public partial class MainWindow : Window
         // template.
         button.Bind(ContentControl.ContentProperty, new Binding());
         button.ContentTemplate = cardFace;
-        button.Bind(ToolTip.TipProperty, new Binding("ToolTip"));
+        button.Bind(ToolTip.TipProperty, new Binding("Description"));
         return button;
     }
 }

@@ -17,9 +17,9 @@ public partial class MainWindow : Window
     {
         var button = new Button();
         button.Classes.Add("pick");
-        button.BindClass("used", new Binding("Used"), null);
-        button.Bind(Button.CommandProperty, new Binding("PickCommand"));
-        button.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
+        button.BindClass("used", new Binding("IsUsed"), null);
+        button.Bind(Button.CommandProperty, new Binding("ChooseCommand"));
+        button.Bind(ToolTip.TipProperty, new Binding("Text"));
         // A binding with no path passes the whole item as content, so PaletteCardTemplate renders
         // the item itself, not one of its properties.
         button.Bind(ContentControl.ContentProperty, new Binding());
@@ -44,9 +44,9 @@ public partial class MainWindow : Window
         button.Classes.Add("ghost");
         button.Classes.Add("tiny");
         button.BindClass("active", new Binding("IsActive"), null);
-        button.Bind(ContentControl.ContentProperty, new Binding("Label"));
-        button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
-        button.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
+        button.Bind(ContentControl.ContentProperty, new Binding("Name"));
+        button.Bind(Button.CommandProperty, new Binding("ApplyCommand"));
+        button.Bind(ToolTip.TipProperty, new Binding("Hint"));
         return button;
     });
 
@@ -68,7 +68,7 @@ public partial class MainWindow : Window
         // a one-time lookup would not.
         border.Bind(Border.BorderBrushProperty, border.GetResourceObservable("CellEdge"));
         border.BorderThickness = new Avalonia.Thickness(1);
-        border.Bind(ToolTip.TipProperty, new Binding("Hand"));
+        border.Bind(ToolTip.TipProperty, new Binding("Text"));
 
         // A Panel stacks its children in the same space, so the centred hand label and the corner
         // count share the cell.
@@ -82,7 +82,7 @@ public partial class MainWindow : Window
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        hand.Bind(TextBlock.TextProperty, new Binding("Hand"));
+        hand.Bind(TextBlock.TextProperty, new Binding("Text"));
         // Weight drives both the fill and the text brush, so the label colour can be matched to
         // the shading.
         hand.Bind(TextBlock.ForegroundProperty, new Binding("Weight")
@@ -98,7 +98,7 @@ public partial class MainWindow : Window
             HorizontalAlignment = HorizontalAlignment.Right,
             VerticalAlignment = VerticalAlignment.Bottom,
         };
-        combos.Bind(TextBlock.TextProperty, new Binding("Combos"));
+        combos.Bind(TextBlock.TextProperty, new Binding("WeightLabel"));
         combos.Bind(TextBlock.ForegroundProperty, combos.GetResourceObservable("Muted"));
         panel.Children.Add(combos);
 
@@ -116,9 +116,9 @@ public partial class MainWindow : Window
         // The right and bottom margins leave gaps between buttons in a row and between wrapped
         // rows.
         button.Margin = new Avalonia.Thickness(0, 0, 5, 5);
-        button.Bind(ContentControl.ContentProperty, new Binding("Label"));
+        button.Bind(ContentControl.ContentProperty, new Binding("Name"));
         button.Bind(Button.CommandProperty, new Binding("ApplyCommand"));
-        button.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
+        button.Bind(ToolTip.TipProperty, new Binding("Text"));
         return button;
     });
 }

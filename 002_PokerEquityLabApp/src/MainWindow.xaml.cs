@@ -19,7 +19,7 @@ public partial class MainWindow : Window
         var card = new Border();
         card.Classes.Add("card");
         // If "SuitBrush" is missing or is not a converter, the binding runs without a converter.
-        card.Bind(Border.BackgroundProperty, new Binding("SelectionSuit")
+        card.Bind(Border.BackgroundProperty, new Binding("Suit")
         {
             Converter = this.FindResource("SuitBrush") as IValueConverter
         });
@@ -28,16 +28,16 @@ public partial class MainWindow : Window
         card.Child = grid;
 
         // Added first so the corner ranks draw above it.
-        var centre = BuildPip("SelectionLabel", 17d);
+        var centre = BuildPip("SuitGlyph", 17d);
         grid.Children.Add(centre);
 
-        var topCorner = BuildPip("SelectionRank", 9d);
+        var topCorner = BuildPip("RankText", 9d);
         topCorner.Margin = new Thickness(2d, 0d, 0d, 0d);
         topCorner.HorizontalAlignment = HorizontalAlignment.Left;
         topCorner.VerticalAlignment = VerticalAlignment.Top;
         grid.Children.Add(topCorner);
 
-        var bottomCorner = BuildPip("SelectionRank", 9d);
+        var bottomCorner = BuildPip("RankText", 9d);
         bottomCorner.Margin = new Thickness(0d, 0d, 2d, 0d);
         bottomCorner.HorizontalAlignment = HorizontalAlignment.Right;
         bottomCorner.VerticalAlignment = VerticalAlignment.Bottom;
