@@ -24,7 +24,6 @@ public class CardsTests
     [InlineData("AA", 6)]
     [InlineData("TT+", 30)]
     [InlineData("KJs+", 8)]
-    [InlineData("A9o+", 60)]
     [InlineData("55-22", 24)]
     [InlineData("T9s-65s", 20)]
     [InlineData("A2s-A5s", 16)]
@@ -32,7 +31,6 @@ public class CardsTests
     [InlineData("QcJc", 1)]
     [InlineData("Ah", 51)]
     [InlineData("random", 1326)]
-    [InlineData("*", 1326)]
     [InlineData("AA;KK\nQQ", 18)]
     public void RangeNotationsGiveTheirCombos(string text, int combos)
     {

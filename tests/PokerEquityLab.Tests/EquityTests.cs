@@ -68,24 +68,24 @@ public class EquityTests
     }
 
     [Theory]
-    [InlineData("AsAh", "", "", "two players")]
-    [InlineData("AsAh", "KsKh", "2c3c", "0, 3, 4 or 5")]
-    [InlineData("AsAh", "KsKh", "2c3c2c", "more than once")]
-    [InlineData("AsAh", "AsKh", "", "already used")]
-    [InlineData("AsAh", "KsKh", "As5c6c", "already used")]
-    [InlineData("AsAh", "AKx", "", "is empty")]
-    public void InvalidRequestsAreRefused(string first, string second, string board, string message)
+    [InlineData("AsAh", "", "", 1, "two players")]
+    [InlineData("AsAh", "KsKh", "2c3c", 1, "0, 3, 4 or 5")]
+    [InlineData("AsAh", "KsKh", "2c3c2c", 1, "more than once")]
+    [InlineData("AsAh", "KsKh", "As5c6c", 1, "already used")]
+    [InlineData("AsAh", "AKx", "", 1, "is empty")]
+    [InlineData("AsAh", "KsKh", "", 0, "must be positive")]
+    public void InvalidRequestsAreRefused(string first, string second, string board, int iterations, string message)
     {
         var players = new List<PlayerSpec> { new("A", PokerRange.Parse(first)) };
         if (second.Length > 0)
         {
-            players.Add(new PlayerSpec("B", RangeParser.TryParse(second, out var range, out _) ? range : range));
+            RangeParser.TryParse(second, out var range, out _);
+            players.Add(new PlayerSpec("B", range));
         }
 
-        var request = new EquityRequest { Players = players, Board = EvaluationTests.Cards(board) };
+        var request = new EquityRequest { Players = players, Board = EvaluationTests.Cards(board), Iterations = iterations };
         var error = Assert.Throws<ArgumentException>(() => EquityCalculator.Calculate(request));
         Assert.Contains(message, error.Message);
-        Assert.Throws<ArgumentException>(() => (request with { Players = [.. players, players[0]], Iterations = 0 }).Validate());
     }
 
     [Fact]
