@@ -65,7 +65,7 @@ public static class HandEvaluator
             rankMask |= 1u << rank;
         }
 
-        // Seven cards hold at most one suit five times, so the first such suit is the flush.
+        // Seven cards hold at most one suit five times, so the suit found here is the flush.
         uint flushMask = 0;
         foreach (uint suitMask in suitMasks)
         {
