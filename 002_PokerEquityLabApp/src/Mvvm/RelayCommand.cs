@@ -24,22 +24,10 @@ public class RelayCommand : ICommand
 }
 
 /// <summary>A command that starts an asynchronous task.</summary>
-public sealed class AsyncRelayCommand : ICommand
+public sealed class AsyncRelayCommand : RelayCommand
 {
-    private readonly Func<Task> _execute;
-    private readonly Func<bool>? _canExecute;
-
     public AsyncRelayCommand(Func<Task> execute, Func<bool>? canExecute)
+        : base(async () => await execute(), canExecute)
     {
-        _execute = execute;
-        _canExecute = canExecute;
     }
-
-    public event EventHandler? CanExecuteChanged;
-
-    public bool CanExecute(object? parameter) => _canExecute?.Invoke() ?? true;
-
-    public async void Execute(object? parameter) => await _execute();
-
-    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
