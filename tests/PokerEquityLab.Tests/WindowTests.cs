@@ -164,8 +164,14 @@ public class WindowTests
 
         Click(window, ButtonWith(window, "+ Add"));
         Assert.Equal(3, All<ListBoxItem>(window).Count());
+        Click(window, All<ListBoxItem>(window).Last());
         Click(window, ButtonWith(window, "- Remove"));
         Assert.Equal(2, All<ListBoxItem>(window).Count());
+        var viewModel = (MainWindowViewModel)window.DataContext!;
+        Assert.Same(viewModel.Players[0], viewModel.SelectedPlayer);
+        Assert.True(All<ListBoxItem>(window).First().IsSelected);
+        Pick(window, "5s");
+        Assert.Equal("5s", viewModel.Players[0].FirstCard.Text);
 
         Click(window, ButtonWith(window, "Top 5%"));
         Click(window, ButtonWith(window, "Clear"));

@@ -296,6 +296,7 @@ public sealed class MainWindowViewModel : ObservableObject
         // Only the last player is removed; its slot handlers are detached and its slots dropped
         // from _allSlots so their cards no longer count as used.
         var last = Players[^1];
+        var wasSelected = ReferenceEquals(_selectedPlayer, last);
         last.FirstCard.PropertyChanged -= OnSlotChanged;
         last.SecondCard.PropertyChanged -= OnSlotChanged;
         _allSlots.Remove(last.FirstCard);
@@ -303,8 +304,9 @@ public sealed class MainWindowViewModel : ObservableObject
         Players.Remove(last);
 
         // When the removed player was selected, selection falls back to the first player, which
-        // always exists because at least two remain.
-        if (ReferenceEquals(_selectedPlayer, last))
+        // always exists because at least two remain. It is noted before the removal, since the
+        // players list clears the selection when its selected item goes.
+        if (wasSelected)
         {
             SelectPlayer(Players[0]);
         }
