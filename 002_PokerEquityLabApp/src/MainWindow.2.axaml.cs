@@ -508,8 +508,8 @@ public partial class MainWindow : Window
                             },
                         },
                     },
-                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("RangeSummary") },
-                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("HandText") },
+                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("RangeSummary"), TextWrapping = TextWrapping.Wrap },
+                    new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("HandText"), TextWrapping = TextWrapping.Wrap },
                 },
             },
             new StackPanel
