@@ -11,7 +11,8 @@ public sealed partial class WeightToBrushConverter : IValueConverter
     private static readonly Color Full = Color.Parse("#FF2FB573");
 
     /// <summary>
-    /// A weight of 0 to 1 gives the blend from Empty to Full; other values count as 0.
+    /// A weight gives the blend from Empty to Full, clamped to 0 to 1; a value that is not a
+    /// double counts as 0.
     /// </summary>
     public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
