@@ -108,7 +108,8 @@ public static class RangeParser
             var weightText = token[(colon + 1)..].Trim();
             if (!double.TryParse(
                     weightText, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed)
-                || parsed < 0)
+                || parsed < 0
+                || double.IsNaN(parsed))
             {
                 throw new RangeFormatException($"'{weightText}' is not a valid weight for '{token}'.", token);
             }
