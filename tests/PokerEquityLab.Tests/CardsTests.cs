@@ -55,6 +55,7 @@ public class CardsTests
     [InlineData("T9s-64s", "T9s-64s")]
     [InlineData("AKs-QJo", "AKs-QJo")]
     [InlineData(":0.5", ":0.5")]
+    [InlineData("AKs:NaN", "AKs:NaN")]
     public void BadRangeTextNamesItsToken(string text, string token)
     {
         var error = Assert.Throws<RangeFormatException>(() => PokerRange.Parse(text));
@@ -69,6 +70,7 @@ public class CardsTests
     [InlineData("AKs")]
     [InlineData("AKs:0.5, AsKd, QQ")]
     [InlineData("AhKh, AdKd, AcKc, AsKs:0.5")]
+    [InlineData("AA, AA, AKs:0.001")]
     public void RangeTextParsesBackToTheSameCombos(string text)
     {
         var range = PokerRange.Parse(text);

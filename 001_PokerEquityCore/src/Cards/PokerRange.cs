@@ -163,11 +163,20 @@ public sealed class PokerRange
             }
 
             var text = whole ? pattern.ToString() : entry.Combo.ToString();
-            // Weights within 1e-9 of 1 are left off the text.
-            if (Math.Abs(entry.Weight - 1.0) > 0.000000001)
+            // The parser reads a weight above 1 as a percentage, so a summed weight above 1 is
+            // written as the token repeated at full weight, once for each whole unit, then the rest.
+            var weight = entry.Weight;
+            for (; weight - 1.0 > 0.000000001; weight--)
             {
-                // Invariant culture keeps the decimal point a '.', whatever the current culture.
-                text = string.Create(CultureInfo.InvariantCulture, $"{text}:{entry.Weight:0.##}");
+                tokens.Add(text);
+            }
+
+            // Weights within 1e-9 of 1 are left off the text.
+            if (Math.Abs(weight - 1.0) > 0.000000001)
+            {
+                // Invariant culture keeps the decimal point a '.', whatever the current culture, and
+                // the round-trip format keeps tiny weights from printing as 0.
+                text = string.Create(CultureInfo.InvariantCulture, $"{text}:{weight:R}");
             }
 
             tokens.Add(text);
