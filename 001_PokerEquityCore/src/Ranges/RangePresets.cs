@@ -28,7 +28,7 @@ public static class RangePresets
         new("Broadway", "ATs+, KTs+, QTs+, JTs, ATo+, KTo+, QTo+, JTo", "Hands"),
         new("Suited connector", "T9s-54s", "Hands"),
         new("Suited gapper", "J9s-64s", "Hands"),
-        new("Suited broadway", "ATs+, KJs+, QJs, JTs", "Hands"),
+        new("Suited broadway", "ATs+, KTs+, QTs+, JTs", "Hands"),
         new("Any two suited", "A2s+, K2s+, Q2s+, J2s+, T2s+, 92s+, 82s+, 72s+, 62s+, 52s+, 42s+, 32s", "Hands"),
     ];
 }
