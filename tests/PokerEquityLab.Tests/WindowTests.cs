@@ -101,6 +101,13 @@ public class WindowTests
         Assert.Contains("A board must be empty or hold three, four or five cards.", Texts(window));
         Click(window, ButtonWith(window, "Clear board"));
         Assert.Contains("Preflop", Texts(window));
+
+        // A player added while the calculation runs drops its result.
+        var viewModel = (MainWindowViewModel)window.DataContext!;
+        var running = viewModel.CalculateAsync();
+        viewModel.AddPlayerCommand.Execute(null);
+        await running;
+        Assert.Contains("The scenario changed during the calculation. Press Calculate again.", Texts(window));
         return true;
     }, CancellationToken.None);
 

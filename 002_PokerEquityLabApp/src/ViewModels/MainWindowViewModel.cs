@@ -26,6 +26,7 @@ public sealed class MainWindowViewModel : ObservableObject
     private string _seedText = string.Empty;
     private bool _isCalculating;
     private bool _hasResults;
+    private int _scenarioVersion;
 
     private string _statusMessage = "Select hands or ranges, then press Calculate.";
     private string _summaryText = string.Empty;
@@ -499,6 +500,8 @@ public sealed class MainWindowViewModel : ObservableObject
 
     private void ClearResults()
     {
+        // Every change that clears results also makes a result still being calculated stale.
+        _scenarioVersion++;
         HasResults = false;
         SummaryText = string.Empty;
         RankingText = string.Empty;
@@ -586,6 +589,7 @@ public sealed class MainWindowViewModel : ObservableObject
             Seed = ParseSeed()
         };
 
+        var scenario = _scenarioVersion;
         IsCalculating = true;
         StatusMessage = "Calculating...";
         try
@@ -593,6 +597,13 @@ public sealed class MainWindowViewModel : ObservableObject
             // The calculation runs on a thread-pool thread so the window stays responsive; the
             // await resumes on the UI context, where ApplyResult updates bound properties.
             var result = await Task.Run(() => EquityCalculator.Calculate(request));
+            // A result for cards, ranges, players or settings changed in the meantime is dropped.
+            if (scenario != _scenarioVersion)
+            {
+                StatusMessage = "The scenario changed during the calculation. Press Calculate again.";
+                return;
+            }
+
             ApplyResult(result);
         }
         catch (ArgumentException ex)
