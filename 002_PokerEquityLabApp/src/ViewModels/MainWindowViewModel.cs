@@ -433,12 +433,20 @@ public sealed class MainWindowViewModel : ObservableObject
         // A card can sit in only one slot, so picking a card that is already placed first moves it
         // out of its old slot; on the board this also compacts the later cards.
         var existing = _allSlots.FirstOrDefault(slot => slot.Card == card);
+        var selectedCard = _selectedSlot?.Card;
         if (existing is not null)
         {
             ClearSlot(existing);
         }
 
         var target = _selectedSlot;
+        // Compacting may have moved the selected board card one slot left, so the card follows it;
+        // when the selected slot held the picked card itself, the card goes to the first empty
+        // board slot, and no later card is overwritten.
+        if (target?.Kind == SlotKind.Board && selectedCard is { } kept && target.Card != kept)
+        {
+            target = BoardSlots.FirstOrDefault(slot => slot.Card == kept) ?? FirstEmptyBoardSlot();
+        }
         // A selected empty board slot is redirected to the first empty board slot, so cards always
         // fill the board left to right and BoardSummary never sees a gap.
         if (target?.Kind == SlotKind.Board && !target.HasCard)
