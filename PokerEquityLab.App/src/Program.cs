@@ -1,6 +1,5 @@
 using System;
 using Avalonia;
-using Avalonia.Fonts.Inter;
 using Avalonia.Logging;
 
 namespace PokerEquityLab.App;

@@ -1,7 +1,3 @@
-using System.Numerics;
-using PokerEquity.Core.Cards;
-using PokerEquity.Core.Evaluation;
-
 namespace PokerEquity.Core.Equity;
 
 /// <summary>How the probabilities were obtained.</summary>

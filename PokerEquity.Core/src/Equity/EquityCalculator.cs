@@ -10,7 +10,7 @@ namespace PokerEquity.Core.Equity;
 /// Small scenarios are calculated exactly by enumerating every possible runout.
 /// Larger scenarios fall back to a parallel Monte Carlo simulation.
 /// </summary>
-public static partial class EquityCalculator
+public static class EquityCalculator
 {
     /// <summary>
     /// This cap applies even when Exact mode is asked for explicitly.

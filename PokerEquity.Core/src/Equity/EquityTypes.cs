@@ -1,5 +1,3 @@
-#nullable enable
-
 using PokerEquity.Core.Cards;
 
 namespace PokerEquity.Core.Equity;

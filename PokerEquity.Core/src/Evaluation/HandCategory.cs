@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace PokerEquity.Core.Evaluation;
 
 /// <summary>Category of a five card poker hand.</summary>

@@ -5,7 +5,7 @@ using PokerEquity.Core.Cards;
 
 namespace PokerEquityLab.App.Converters;
 
-public sealed partial class WeightToBrushConverter : IValueConverter
+public sealed class WeightToBrushConverter : IValueConverter
 {
     private static readonly Color Empty = Color.Parse("#FF1A222C");
     private static readonly Color Full = Color.Parse("#FF2FB573");

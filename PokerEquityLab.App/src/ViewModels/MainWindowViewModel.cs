@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using PokerEquity.Core.Cards;
 using PokerEquity.Core.Equity;
 using PokerEquity.Core.Ranges;
