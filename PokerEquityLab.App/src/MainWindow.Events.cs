@@ -19,10 +19,10 @@ public partial class MainWindow : Window
 
     private void FitToScreen()
     {
-        var s = Screens.Primary;
-        if (s == null) return;
-        if (!WindowFit.TryFit(new Avalonia.Size(Width, Height), ChromeSize(s.Scaling), s.WorkingArea,
-            s.Scaling, out var placement)) return;
+        var screen = Screens.Primary;
+        if (screen == null) return;
+        if (!WindowFit.TryFit(new Size(Width, Height), ChromeSize(screen.Scaling), screen.WorkingArea,
+            screen.Scaling, out var placement)) return;
         Width = placement.ClientSize.Width;
         Height = placement.ClientSize.Height;
         Position = placement.Position;
@@ -37,10 +37,10 @@ public partial class MainWindow : Window
         // Bounds are in device-independent units while FrameSize is in pixels, so the client is
         // scaled first; at 1.5 scaling a 800-wide client is 1200 pixels.
         var client = new PixelSize(
-            (int)System.Math.Round(Bounds.Width * scaling), (int)System.Math.Round(Bounds.Height * scaling));
+            (int)Math.Round(Bounds.Width * scaling), (int)Math.Round(Bounds.Height * scaling));
         // Clamped at zero so rounding can never yield a negative chrome size.
-        return new PixelSize(System.Math.Max(0, (int)System.Math.Round(frame.Value.Width - client.Width)),
-            System.Math.Max(0, (int)System.Math.Round(frame.Value.Height - client.Height)));
+        return new PixelSize(Math.Max(0, (int)Math.Round(frame.Value.Width - client.Width)),
+            Math.Max(0, (int)Math.Round(frame.Value.Height - client.Height)));
     }
 
     private void OnMatrixPointerPressed(object? sender, PointerPressedEventArgs e)

@@ -67,7 +67,7 @@ public partial class MainWindow : Window
         // A resource observable keeps the edge brush in step if the resource changes later, where
         // a one-time lookup would not.
         border.Bind(Border.BorderBrushProperty, border.GetResourceObservable("CellEdge"));
-        border.BorderThickness = new Avalonia.Thickness(1);
+        border.BorderThickness = new Thickness(1);
         border.Bind(ToolTip.TipProperty, new Binding("Text"));
 
         // A Panel stacks its children in the same space, so the centred hand label and the corner
@@ -94,7 +94,7 @@ public partial class MainWindow : Window
         var combos = new TextBlock
         {
             FontSize = 9,
-            Margin = new Avalonia.Thickness(0, 0, 2, 1),
+            Margin = new Thickness(0, 0, 2, 1),
             HorizontalAlignment = HorizontalAlignment.Right,
             VerticalAlignment = VerticalAlignment.Bottom,
         };
@@ -115,7 +115,7 @@ public partial class MainWindow : Window
         button.Classes.Add("ghost");
         // The right and bottom margins leave gaps between buttons in a row and between wrapped
         // rows.
-        button.Margin = new Avalonia.Thickness(0, 0, 5, 5);
+        button.Margin = new Thickness(0, 0, 5, 5);
         button.Bind(ContentControl.ContentProperty, new Binding("Name"));
         button.Bind(Button.CommandProperty, new Binding("ApplyCommand"));
         button.Bind(ToolTip.TipProperty, new Binding("Text"));

@@ -842,7 +842,7 @@ public partial class MainWindow : Window
     {
         // The source is the innermost element hit, often a text presenter inside the box, so the
         // check walks up the ancestors instead of testing the source type alone.
-        if (e.Source is Avalonia.Visual visual && visual.FindAncestorOfType<TextBox>() is not null)
+        if (e.Source is Visual visual && visual.FindAncestorOfType<TextBox>() is not null)
         {
             // The user is interacting with a text box, which keeps the keyboard open.
             return;

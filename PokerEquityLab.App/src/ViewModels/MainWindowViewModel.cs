@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using PokerEquity.Core.Cards;
 using PokerEquity.Core.Equity;
 using PokerEquity.Core.Ranges;
@@ -69,8 +70,7 @@ public sealed class MainWindowViewModel : ObservableObject
         AddPlayer();
         AddPlayer();
         SelectPlayer(Players[0]);
-        var firstStake = Players[0].FirstCard;
-        SelectSlot(firstStake);
+        SelectSlot(Players[0].FirstCard);
     }
 
     public ObservableCollection<PlayerViewModel> Players { get; }
@@ -134,15 +134,15 @@ public sealed class MainWindowViewModel : ObservableObject
 
     public double PressWeight(int index)
     {
-        var action = SelectedRangeEditor;
-        if (action is null || index < 0 || index >= action.Cells.Count)
+        var editor = SelectedRangeEditor;
+        if (editor is null || index < 0 || index >= editor.Cells.Count)
         {
             return SelectedWeight;
         }
 
         // Pressing a cell that already holds the selected weight toggles it off to 0; otherwise
         // the cell takes the selected weight, for example 0.75 on a 0.5 cell gives 0.75.
-        return Math.Abs(action.Cells[index].Weight - SelectedWeight) < 0.000_000_001
+        return Math.Abs(editor.Cells[index].Weight - SelectedWeight) < 0.000_000_001
             ? 0.0
             : SelectedWeight;
     }
@@ -188,7 +188,7 @@ public sealed class MainWindowViewModel : ObservableObject
     {
         CalculationMode.Exact => "Every combo and board is enumerated exactly.",
         CalculationMode.MonteCarlo => string.Create(
-            System.Globalization.CultureInfo.InvariantCulture,
+            CultureInfo.InvariantCulture,
             $"Random sampling with {_iterations:N0} runouts."),
         _ => "Exact enumeration when the scenario is small, otherwise random sampling."
     };
@@ -254,7 +254,7 @@ public sealed class MainWindowViewModel : ObservableObject
                 4 => "Turn",
                 5 => "River",
                 _ => string.Create(
-                    System.Globalization.CultureInfo.InvariantCulture,
+                    CultureInfo.InvariantCulture,
                     $"Invalid board ({count} {(count == 1 ? "card" : "cards")})")
             };
         }
@@ -268,7 +268,7 @@ public sealed class MainWindowViewModel : ObservableObject
         }
 
         var player = new PlayerViewModel(
-            string.Create(System.Globalization.CultureInfo.InvariantCulture, $"Player {Players.Count + 1}"),
+            string.Create(CultureInfo.InvariantCulture, $"Player {Players.Count + 1}"),
             OnScenarioChanged, SelectSlot);
         foreach (var slot in new[] { player.FirstCard, player.SecondCard })
         {
@@ -564,8 +564,8 @@ public sealed class MainWindowViewModel : ObservableObject
     private int? ParseSeed()
     {
         // Anything that is not an invariant-culture integer, including empty text, yields no seed.
-        return int.TryParse(_seedText, System.Globalization.NumberStyles.Integer,
-            System.Globalization.CultureInfo.InvariantCulture, out var seed)
+        return int.TryParse(_seedText, NumberStyles.Integer,
+            CultureInfo.InvariantCulture, out var seed)
             ? seed
             : null;
     }
@@ -652,7 +652,7 @@ public sealed class MainWindowViewModel : ObservableObject
 
         HasResults = true;
         SummaryText = string.Create(
-            System.Globalization.CultureInfo.InvariantCulture,
+            CultureInfo.InvariantCulture,
             $"{(result.IsExact ? "Exact" : "Monte Carlo")} · {result.Samples:N0} runouts · {result.Elapsed.TotalSeconds:0.00} s");
         // The ranking sorts by equity only, highest first, without changing the per-player order
         // used above.
@@ -661,7 +661,7 @@ public sealed class MainWindowViewModel : ObservableObject
             result.Players
                 .OrderByDescending(player => player.Equity)
                 .Select(player => string.Create(
-                    System.Globalization.CultureInfo.InvariantCulture,
+                    CultureInfo.InvariantCulture,
                     $"{player.Name} {player.Equity * 100.0:0.00}%")));
         StatusMessage = "Equity calculated.";
     }
