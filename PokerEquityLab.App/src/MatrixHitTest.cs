@@ -1,10 +1,11 @@
 using System;
+using PokerEquity.Core.Cards;
 
 namespace PokerEquityLab.App;
 
 public static class MatrixHitTest
 {
-    public const int Side = 13;
+    public const int Side = HandPattern.MatrixSide;
 
     /// <summary>Row-major cell index for a point; −1 if off-canvas or unusable size.</summary>
     public static int GetCellIndex(double x, double y, double width, double height)

@@ -61,7 +61,7 @@ public static class RangeParser
     {
         ArgumentNullException.ThrowIfNull(range);
         // One slot per cell of the 13x13 grid, 13 * 13 = 169.
-        var weights = new double[169];
+        var weights = new double[HandPattern.MatrixCellCount];
         foreach (var member in range.Combos)
         {
             // The combo weights of one category are summed first and divided by its combo count
@@ -320,7 +320,7 @@ public static class RangeParser
             var lower = value - firstGap;
             // Both ranks are checked on every step, so the loop stops before it makes a rank below
             // Two or above Ace.
-            if (lower < 2 || value > 14)
+            if (lower < (int)Rank.Two || value > (int)Rank.Ace)
             {
                 throw new RangeFormatException($"'{token}' runs outside the rank range 2..A.", token);
             }

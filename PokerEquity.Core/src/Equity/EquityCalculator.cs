@@ -37,7 +37,7 @@ public static class EquityCalculator
         double runouts = 1;
         // Only players fixed to a single combo are taken out of the deck. With a flop and two
         // fixed hands this gives 45 cards, and the estimate is 45*44/2 = 990 runouts.
-        int deckRemaining = 52 - request.Board.Count - CountUsedHoleCards(request);
+        int deckRemaining = Card.Count - request.Board.Count - CountUsedHoleCards(request);
         for (int i = 0; i < remaining; i++)
         {
             runouts *= Math.Max(1, deckRemaining - i);
@@ -232,7 +232,7 @@ public static class EquityCalculator
 
         // Card ids ascend from startId, so each unordered set of board cards is visited exactly
         // once.
-        for (int cardId = startId; cardId < 52; cardId++)
+        for (int cardId = startId; cardId < Card.Count; cardId++)
         {
             ulong bit = 1UL << cardId;
             if ((used & bit) != 0)

@@ -37,7 +37,7 @@ public sealed class CardPickerViewModel
 {
     public CardPickerViewModel(Action<Card> choose)
     {
-        var cards = new List<CardChoiceViewModel>(52);
+        var cards = new List<CardChoiceViewModel>(Card.Count);
         // Builds 52 entries suit by suit, each suit from ace down to two, and Cards keeps that
         // order.
         foreach (var suit in new[] { Suit.Spades, Suit.Hearts, Suit.Diamonds, Suit.Clubs })

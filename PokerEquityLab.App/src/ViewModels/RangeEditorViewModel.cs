@@ -17,7 +17,7 @@ public sealed class RangeEditorViewModel
     {
         _getText = getText;
         _setText = setText;
-        Cells = Enumerable.Range(0, 169)
+        Cells = Enumerable.Range(0, HandPattern.MatrixCellCount)
             .Select(index => new RangeCellViewModel(HandPattern.FromMatrixIndex(index)))
             .ToArray();
     }
@@ -99,7 +99,7 @@ public sealed class RangeEditorViewModel
         var parts = new List<string>();
 
         // Pairs: collapse each run of consecutive pairs sharing one weight.
-        var diagonals = Enumerable.Range(0, 13).Select(row => row * 13 + row).ToArray();
+        var diagonals = Enumerable.Range(0, HandPattern.MatrixSide).Select(row => row * HandPattern.MatrixSide + row).ToArray();
         for (var start = 0; start < diagonals.Length;)
         {
             var weight = weights[diagonals[start]];
